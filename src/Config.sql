@@ -1,0 +1,67 @@
+-- Schema of the setup database tables that the tool writes.
+CREATE TABLE XProcessor (
+    [Number] INTEGER PRIMARY KEY,
+    [LinkNumber] INTEGER,
+    [XProcessorNumber] INTEGER,
+    [Type] INTEGER,
+    [NumberOfBoards] INTEGER,
+    [ComPort] INTEGER,
+    [IPAddress] TEXT,
+    [Port] INTEGER,
+    [1131_CycleTime] INTEGER,
+    [XPName] TEXT,
+    [CreateAutoTag] INTEGER,
+    [VirtualXP] INTEGER,
+    [RetainIntervalTime] INTEGER,
+    [MapName] TEXT,
+    [RunsAtPCName] TEXT
+);
+
+CREATE TABLE Boards (
+    [Number] INTEGER PRIMARY KEY,
+    [LinkNumber] INTEGER,
+    [XProcessorNumber] INTEGER,
+    [BoardType] TEXT,
+    [BoardNumber] INTEGER,
+    [BoardName] TEXT,
+    [MapName] TEXT,
+    [HwID] TEXT
+);
+
+CREATE TABLE Channels (
+    [Number] INTEGER PRIMARY KEY,
+    [LinkNumber] INTEGER,
+    [XProcessorNumber] INTEGER,
+    [BoardNumber] INTEGER,
+    [ChannelNumber] INTEGER,
+    [TagName] TEXT,
+    [Description] TEXT,
+    [Sensor] TEXT,
+    [TypeLimit] TEXT,
+    [AlarmDelayUnit] INTEGER,
+    [Skip] INTEGER,
+    [ScanRate] INTEGER,
+    [EnginHig] REAL,
+    [LimitHig] REAL,
+    [NrOfDec] INTEGER,
+    [NormClosed] INTEGER,
+    [OutputType] INTEGER,
+    [ActType] INTEGER,
+    [Groups1] INTEGER,
+    [Groups2] INTEGER,
+    [Groups3] INTEGER,
+    [Groups4] INTEGER,
+    [Groups5] INTEGER,
+    [Groups6] INTEGER,
+    [Groups7] INTEGER,
+    [Groups8] INTEGER,
+    [Report] INTEGER,
+    [Deviation] REAL,
+    [AfterInhibitorUnit] INTEGER,
+    [PotMeter] INTEGER,
+    [FactorA] REAL,
+    [PrintLogDeviation] INTEGER,
+    [MinEventTimeout] INTEGER,
+    [TxPriority] INTEGER,
+    [LockingLevel] INTEGER
+);

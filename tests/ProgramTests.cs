@@ -1,0 +1,101 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace DataAdapter.MQTTAlarmCreateConfig.Tests
+{
+    /// <summary>
+    /// Runs the built tool as a user does, in a new folder holding a setup database made from
+    /// Config.sql, with the answers on its standard input.
+    /// </summary>
+    public class ProgramTests
+    {
+        private const string DatabaseName = @"D:\Software\System\setup\Config.mdb";
+        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+
+        public ProgramTests()
+        {
+            using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(folder, DatabaseName)))
+            using (SqliteCommand command = new SqliteCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Config.sql")), con))
+            {
+                con.Open();
+                command.ExecuteNonQuery();
+            }
+            SqliteConnection.ClearAllPools();
+        }
+
+        /// <summary>
+        /// Writes an alarms.xml of that many alarms, the named description on each.
+        /// </summary>
+        private void WriteAlarms(int count, string description)
+        {
+            StringBuilder xml = new StringBuilder("<alarms>");
+            for (int i = 0; i < count; i++)
+            {
+                xml.Append($"<alarm name=\"A{i}\"><description>{description}</description></alarm>");
+            }
+            File.WriteAllText(Path.Combine(folder, "alarms.xml"), xml.Append("</alarms>").ToString());
+        }
+
+        /// <summary>
+        /// Starts the tool with the answers, one a line, and returns what it printed.
+        /// </summary>
+        private string Run(params string[] answers)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "DataAdapter.MQTTAlarmCreateConfig.dll"))
+            {
+                WorkingDirectory = folder,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(string.Join("\n", answers) + "\n");
+                process.StandardInput.Close();
+                process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        private long Query(string sql)
+        {
+            using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(folder, DatabaseName)))
+            using (SqliteCommand command = new SqliteCommand(sql, con))
+            {
+                con.Open();
+                return Convert.ToInt64(command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void CreatesTheSetupAndTheMapping()
+        {
+            WriteAlarms(3, "Alarm");
+
+            string output = Run("5", "alarms.xml", "2", "user", "secret", "127.0.0.1", "1883", "/cart", "2");
+
+            Assert.Contains("VXP5 is created !!!", output);
+            Assert.Equal(1, Query("SELECT COUNT(*) FROM XProcessor WHERE XProcessorNumber = 5 AND VirtualXP = 1"));
+            Assert.Equal(1, Query("SELECT COUNT(*) FROM Boards WHERE Number = 50"));
+            Assert.Equal(100, Query("SELECT COUNT(*) FROM Channels WHERE XProcessorNumber = 5"));
+            Assert.Equal(96, Query("SELECT COUNT(*) FROM Channels WHERE Skip = 1"));
+            Assert.Equal(4, Query("SELECT COUNT(*) FROM Channels WHERE Skip = 0 AND Number BETWEEN 5000 AND 5003"));
+            JsonElement config = JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "MQTTAlarmConfig.json"))).RootElement;
+            Assert.Equal("127.0.0.1", config.GetProperty("ServerIp").GetString());
+            Assert.Equal("/cart", config.GetProperty("CartPath").GetString());
+            Assert.Equal(5000, config.GetProperty("DiagnosticChannel").GetInt32());
+            Assert.Equal(5001, config.GetProperty("CommonChannel").GetInt32());
+            JsonElement mappings = config.GetProperty("AlarmMappings");
+            Assert.Equal(new[] { 5002u, 5003u, 0u }, new[] { mappings[0], mappings[1], mappings[2] }.Select(m => m.GetProperty("ChannelNumber").GetUInt32()));
+            Assert.Equal("A2", mappings[2].GetProperty("AlarmName").GetString());
+        }
+    }
+}
