@@ -65,11 +65,12 @@ namespace DataAdapter.MQTTAlarmCreateConfig.Tests
             }
         }
 
-        private long Query(string sql)
+        private long Query(string sql, string value = "")
         {
             using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(folder, DatabaseName)))
             using (SqliteCommand command = new SqliteCommand(sql, con))
             {
+                command.Parameters.AddWithValue("$value", value);
                 con.Open();
                 return Convert.ToInt64(command.ExecuteScalar());
             }
@@ -96,6 +97,63 @@ namespace DataAdapter.MQTTAlarmCreateConfig.Tests
             JsonElement mappings = config.GetProperty("AlarmMappings");
             Assert.Equal(new[] { 5002u, 5003u, 0u }, new[] { mappings[0], mappings[1], mappings[2] }.Select(m => m.GetProperty("ChannelNumber").GetUInt32()));
             Assert.Equal("A2", mappings[2].GetProperty("AlarmName").GetString());
+        }
+
+        [Fact]
+        public void RerunReplacesTheRowsOfThatXP()
+        {
+            WriteAlarms(3, "Alarm");
+            Run("5", "alarms.xml", "2", "user", "secret", "127.0.0.1", "1883", "/cart", "2");
+
+            string output = Run("5", "alarms.xml", "3", "user", "secret", "127.0.0.1", "1883", "/cart", "2");
+
+            Assert.Contains("VXP5 is created !!!", output);
+            Assert.Equal(1, Query("SELECT COUNT(*) FROM XProcessor"));
+            Assert.Equal(1, Query("SELECT COUNT(*) FROM Boards"));
+            Assert.Equal(100, Query("SELECT COUNT(*) FROM Channels"));
+            Assert.Equal(95, Query("SELECT COUNT(*) FROM Channels WHERE Skip = 1"));
+        }
+
+        [Theory]
+        [InlineData("was not in a correct format", new[] { "x" })]
+        [InlineData("!!! Tx Priority should be in the range 1-4.", new[] { "5", "alarms.xml", "2", "user", "secret", "127.0.0.1", "1883", "/cart", "5" })]
+        [InlineData("Could not find file", new[] { "5", "missing.xml", "2", "user", "secret", "127.0.0.1", "1883", "/cart", "2" })]
+        public void BadInputPrintsItsMessageAndWritesNoRow(string message, string[] answers)
+        {
+            WriteAlarms(3, "Alarm");
+
+            string output = Run(answers);
+
+            Assert.Contains(message, output);
+            Assert.Equal(0, Query("SELECT (SELECT COUNT(*) FROM XProcessor) + (SELECT COUNT(*) FROM Boards) + (SELECT COUNT(*) FROM Channels)"));
+            Assert.False(File.Exists(Path.Combine(folder, "MQTTAlarmConfig.json")));
+        }
+
+        [Fact]
+        public void ChannelRowCutsTheDescriptionAndStoresTheZeroBasedPriority()
+        {
+            WriteAlarms(1, new string('d', 39) + "xyz");
+
+            Run("5", "alarms.xml", "1", "user", "secret", "127.0.0.1", "1883", "/cart", "3");
+
+            Assert.Equal(1, Query("SELECT COUNT(*) FROM Channels WHERE Number = 5002 AND Description = $value AND TxPriority = 2", new string('d', 39) + "x"));
+        }
+
+        [Fact]
+        public void ChannelsRunOverIntoNewBoardsAndTheNextVXP()
+        {
+            WriteAlarms(899, "Alarm");
+
+            string output = Run("5", "alarms.xml", "899", "user", "secret", "127.0.0.1", "1883", "/cart", "2");
+
+            Assert.Contains("VXP6 is created !!!", output);
+            JsonElement mappings = JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "MQTTAlarmConfig.json"))).RootElement.GetProperty("AlarmMappings");
+            Assert.Equal(5099u, mappings[97].GetProperty("ChannelNumber").GetUInt32());
+            Assert.Equal(5100u, mappings[98].GetProperty("ChannelNumber").GetUInt32());
+            Assert.Equal(6000u, mappings[898].GetProperty("ChannelNumber").GetUInt32());
+            Assert.Equal(1, Query("SELECT COUNT(*) FROM Boards WHERE Number = 60 AND XProcessorNumber = 6 AND BoardNumber = 0"));
+            Assert.Equal(10, Query("SELECT COUNT(*) FROM Boards"));
+            Assert.Equal(99, Query("SELECT COUNT(*) FROM Channels WHERE XProcessorNumber = 6 AND Skip = 1"));
         }
     }
 }
