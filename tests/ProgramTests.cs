@@ -26,7 +26,6 @@ namespace DataAdapter.MQTTAlarmCreateConfig.Tests
                 con.Open();
                 command.ExecuteNonQuery();
             }
-            SqliteConnection.ClearAllPools();
         }
 
         /// <summary>
