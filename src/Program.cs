@@ -17,7 +17,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
         /// <summary>
         /// Jet database file used by RemoveProcessor, InsertChannel and InsertBoard.
         /// </summary>
-        private static string mdfFile = @"D:\Software\System\setup\Config.mdb";
+        private static string mdbFile = @"D:\Software\System\setup\Config.mdb";
         static void Main(string[] args)
         {
             Console.WriteLine("This program to create virtual processor automaticlly to use for MQTTAlarmAdapter !!!");
@@ -195,7 +195,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
 
         static void RemoveProcessor(int xpNumber)
         {
-            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdfFile)))
+            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
                 con.Open();
                 // Channels and boards are deleted before the processor row they belong to.
@@ -227,7 +227,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
         /// </summary>
         static void InsertChannel(ChannelSetting channel)
         {
-            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdfFile)))
+            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
                 string sQuery;
                 sQuery = "INSERT INTO Channels ([Number],[LinkNumber],[XProcessorNumber],[BoardNumber],[ChannelNumber],[TagName],[Description],[Sensor],[TypeLimit],[AlarmDelayUnit],[Skip],[ScanRate],[EnginHig],[LimitHig],[NrOfDec],[NormClosed],[OutputType],[ActType],[Groups1],[Groups2],[Groups3],[Groups4],[Groups5],[Groups6],[Groups7],[Groups8],[Report],[Deviation],[AfterInhibitorUnit],[PotMeter],[FactorA],[PrintLogDeviation],[MinEventTimeout],[TxPriority],[LockingLevel]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
@@ -291,7 +291,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
         }
         static void InsertBoard(BoardSetting board)
         {
-            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdfFile)))
+            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
                 string sQuery;
                 sQuery = "INSERT INTO Boards ([Number],[LinkNumber],[XProcessorNumber],[BoardType],[BoardNumber],[BoardName],[MapName],[HwID]) VALUES (?,?,?,?,?,?,?,?)";
