@@ -15,7 +15,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
     class Program
     {
         /// <summary>
-        /// Jet database file used by RemoveProcessor, InsertChannel and InsertBoard.
+        /// Jet database file used by RemoveProcessor, InsertChannel, InsertBoard and InsertProcessor.
         /// </summary>
         private static string mdbFile = @"D:\Software\System\setup\Config.mdb";
         static void Main(string[] args)
@@ -319,8 +319,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
             // the same number, so rerunning the tool replaces earlier output instead of adding
             // duplicates. Any existing setup for that XP number is lost.
             RemoveProcessor(processor.m_XProcessorNumber);
-            string mdbfile = @"D:\Software\System\setup\Config.mdb";
-            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbfile)))
+            using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
                 string sQuery;
                 sQuery = "INSERT INTO XProcessor ([Number],[LinkNumber],[XProcessorNumber],[Type],[NumberOfBoards],[ComPort],[IPAddress],[Port],[1131_CycleTime],[XPName],[CreateAutoTag],[VirtualXP],[RetainIntervalTime],[MapName],[RunsAtPCName]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
