@@ -229,8 +229,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
         {
             using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
-                string sQuery;
-                sQuery = "INSERT INTO Channels ([Number],[LinkNumber],[XProcessorNumber],[BoardNumber],[ChannelNumber],[TagName],[Description],[Sensor],[TypeLimit],[AlarmDelayUnit],[Skip],[ScanRate],[EnginHig],[LimitHig],[NrOfDec],[NormClosed],[OutputType],[ActType],[Groups1],[Groups2],[Groups3],[Groups4],[Groups5],[Groups6],[Groups7],[Groups8],[Report],[Deviation],[AfterInhibitorUnit],[PotMeter],[FactorA],[PrintLogDeviation],[MinEventTimeout],[TxPriority],[LockingLevel]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
+                string sQuery = "INSERT INTO Channels ([Number],[LinkNumber],[XProcessorNumber],[BoardNumber],[ChannelNumber],[TagName],[Description],[Sensor],[TypeLimit],[AlarmDelayUnit],[Skip],[ScanRate],[EnginHig],[LimitHig],[NrOfDec],[NormClosed],[OutputType],[ActType],[Groups1],[Groups2],[Groups3],[Groups4],[Groups5],[Groups6],[Groups7],[Groups8],[Report],[Deviation],[AfterInhibitorUnit],[PotMeter],[FactorA],[PrintLogDeviation],[MinEventTimeout],[TxPriority],[LockingLevel]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
 
                 using (OleDbCommand command = new OleDbCommand(sQuery, con))
                 {
@@ -293,8 +292,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
         {
             using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
-                string sQuery;
-                sQuery = "INSERT INTO Boards ([Number],[LinkNumber],[XProcessorNumber],[BoardType],[BoardNumber],[BoardName],[MapName],[HwID]) VALUES (?,?,?,?,?,?,?,?)";
+                string sQuery = "INSERT INTO Boards ([Number],[LinkNumber],[XProcessorNumber],[BoardType],[BoardNumber],[BoardName],[MapName],[HwID]) VALUES (?,?,?,?,?,?,?,?)";
 
                 using (OleDbCommand command = new OleDbCommand(sQuery, con))
                 {
@@ -321,8 +319,7 @@ namespace DataAdapter.MQTTAlarmCreateConfig
             RemoveProcessor(processor.m_XProcessorNumber);
             using (OleDbConnection con = new OleDbConnection(string.Format("Provider={0};Data Source={1}", "Microsoft.Jet.OLEDB.4.0", mdbFile)))
             {
-                string sQuery;
-                sQuery = "INSERT INTO XProcessor ([Number],[LinkNumber],[XProcessorNumber],[Type],[NumberOfBoards],[ComPort],[IPAddress],[Port],[1131_CycleTime],[XPName],[CreateAutoTag],[VirtualXP],[RetainIntervalTime],[MapName],[RunsAtPCName]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
+                string sQuery = "INSERT INTO XProcessor ([Number],[LinkNumber],[XProcessorNumber],[Type],[NumberOfBoards],[ComPort],[IPAddress],[Port],[1131_CycleTime],[XPName],[CreateAutoTag],[VirtualXP],[RetainIntervalTime],[MapName],[RunsAtPCName]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
 
                 using (OleDbCommand command = new OleDbCommand(sQuery, con))
                 {
